@@ -1,0 +1,122 @@
+using System;
+using System.Management;
+using System.Windows.Forms;
+using Microsoft.Exchange.WebServices.Data;
+using Aspose.Email;
+using Aspose.Email.Storage.Pst;
+using MarkupConverter;
+using System.IO.Compression;
+using System.Security.Principal;
+
+namespace AlsaZa
+{
+    public partial class Form1 : Form
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Worker_Cancel()
+        {
+            g5UyCKtW95.ProgressStyle = ProgressBarStyle.Blocks;
+            // The tree's enabled state is left as it was, so it stays disabled if Worker_Begin ran
+            // and Worker_Complete did not follow.
+            Y1HegLrqik.ExpandAll();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Worker_Begin()
+        {
+            // The cursor and the tree's disabled state set here are undone only in
+            // Worker_Complete.
+            this.Cursor = Cursors.WaitCursor;
+            g5UyCKtW95.ProgressStyle = ProgressBarStyle.Blocks;
+            Y1HegLrqik.Enabled = false;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Worker_Complete()
+        {
+            Y1HegLrqik.Enabled = true;
+            this.Cursor = Cursors.Default;
+            // Marquee is the idle style here; Worker_Begin and Worker_Cancel switch to Blocks.
+            g5UyCKtW95.ProgressStyle = ProgressBarStyle.Marquee;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Progress_Canceled()
+        {
+            g5UyCKtW95.ProgressStyle = ProgressBarStyle.Marquee;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void software_activation_check()
+        {
+            // Both branches show or hide the same five controls, so adding a control to one branch
+            // needs the matching line in the other.
+            if (!software_activation())
+            {
+                // settrialmessage compares against this exact string, so it must stay identical
+                // there and this method must run first.
+                vkby1diY1N = "DemoVersion";
+                this.Text = LU1yWYbIss.pd_title + " - Demo Version";
+                CQmekE30J5.Visible = true;
+                A5Ces61NGI.Visible = true;
+                MMCeOdL5n4.Visible = true;
+                K5BeJOoDXl.Visible = true;
+                crBeXSwCfi.Visible = true;
+            }
+            else
+            {
+                vkby1diY1N = "FullVersion";
+                this.Text = LU1yWYbIss.pd_title + " - Full Version";
+                CQmekE30J5.Visible = false;
+                A5Ces61NGI.Visible = false;
+                MMCeOdL5n4.Visible = false;
+                K5BeJOoDXl.Visible = false;
+                crBeXSwCfi.Visible = false;
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void settrialmessage()
+        {
+            // Any other value, including null, counts as full and clears the message.
+            if (vkby1diY1N == "DemoVersion")
+            {
+                g5UyCKtW95.trailMessage1 = "Software is running in Demo Version";
+            }
+            else
+            {
+                g5UyCKtW95.trailMessage1 = "";
+            }
+
+            // The tree stays disabled after this call until Worker_Complete enables it again.
+            Y1HegLrqik.Enabled = false;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] static void Frm_FormClosed(object sender, FormClosedEventArgs arg) {}
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] static void Convert_FormClosed(object sender, FormClosedEventArgs arg) {}
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Progress_Reset()
+        {
+            g5UyCKtW95.ProgressStyle = ProgressBarStyle.Marquee;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Tree_BeginUpdate()
+        {
+            // Each call needs a matching Tree_EndUpdate or SourceTree_EndUpdate, or redrawing
+            // stays suspended.
+            Y1HegLrqik.BeginUpdate();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Tree_EndUpdate()
+        {
+            Y1HegLrqik.EndUpdate();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void SourceTree_BeginUpdate()
+        {
+            // This acts on the same tree as Tree_BeginUpdate, so the two pairs can close each
+            // other's calls.
+            Y1HegLrqik.BeginUpdate();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void SourceTree_EndUpdate()
+        {
+            Y1HegLrqik.EndUpdate();
+        }
+    }
+}
