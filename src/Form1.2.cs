@@ -1,10 +1,8 @@
 using System;
 using System.Management;
 using System.Windows.Forms;
-using Microsoft.Exchange.WebServices.Data;
 using Aspose.Email;
 using Aspose.Email.Storage.Pst;
-using MarkupConverter;
 using System.IO.Compression;
 using System.Security.Principal;
 
@@ -14,10 +12,10 @@ namespace AlsaZa
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Worker_Cancel()
         {
-            g5UyCKtW95.ProgressStyle = ProgressBarStyle.Blocks;
+            Alert.ProgressStyle = ProgressBarStyle.Blocks;
             // The tree's enabled state is left as it was, so it stays disabled if Worker_Begin ran
             // and Worker_Complete did not follow.
-            Y1HegLrqik.ExpandAll();
+            treeViewMailFolder.ExpandAll();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Worker_Begin()
@@ -25,21 +23,21 @@ namespace AlsaZa
             // The cursor and the tree's disabled state set here are undone only in
             // Worker_Complete.
             this.Cursor = Cursors.WaitCursor;
-            g5UyCKtW95.ProgressStyle = ProgressBarStyle.Blocks;
-            Y1HegLrqik.Enabled = false;
+            Alert.ProgressStyle = ProgressBarStyle.Blocks;
+            treeViewMailFolder.Enabled = false;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Worker_Complete()
         {
-            Y1HegLrqik.Enabled = true;
+            treeViewMailFolder.Enabled = true;
             this.Cursor = Cursors.Default;
             // Marquee is the idle style here; Worker_Begin and Worker_Cancel switch to Blocks.
-            g5UyCKtW95.ProgressStyle = ProgressBarStyle.Marquee;
+            Alert.ProgressStyle = ProgressBarStyle.Marquee;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Progress_Canceled()
         {
-            g5UyCKtW95.ProgressStyle = ProgressBarStyle.Marquee;
+            Alert.ProgressStyle = ProgressBarStyle.Marquee;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void software_activation_check()
@@ -75,15 +73,15 @@ namespace AlsaZa
             // Any other value, including null, counts as full and clears the message.
             if (vkby1diY1N == "DemoVersion")
             {
-                g5UyCKtW95.trailMessage1 = "Software is running in Demo Version";
+                Alert.trailMessage1 = "Software is running in Demo Version";
             }
             else
             {
-                g5UyCKtW95.trailMessage1 = "";
+                Alert.trailMessage1 = "";
             }
 
             // The tree stays disabled after this call until Worker_Complete enables it again.
-            Y1HegLrqik.Enabled = false;
+            treeViewMailFolder.Enabled = false;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] static void Frm_FormClosed(object sender, FormClosedEventArgs arg) {}
@@ -92,31 +90,31 @@ namespace AlsaZa
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Progress_Reset()
         {
-            g5UyCKtW95.ProgressStyle = ProgressBarStyle.Marquee;
+            Alert.ProgressStyle = ProgressBarStyle.Marquee;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Tree_BeginUpdate()
         {
             // Each call needs a matching Tree_EndUpdate or SourceTree_EndUpdate, or redrawing
             // stays suspended.
-            Y1HegLrqik.BeginUpdate();
+            treeViewMailFolder.BeginUpdate();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Tree_EndUpdate()
         {
-            Y1HegLrqik.EndUpdate();
+            treeViewMailFolder.EndUpdate();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void SourceTree_BeginUpdate()
         {
             // This acts on the same tree as Tree_BeginUpdate, so the two pairs can close each
             // other's calls.
-            Y1HegLrqik.BeginUpdate();
+            treeViewMailFolder.BeginUpdate();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void SourceTree_EndUpdate()
         {
-            Y1HegLrqik.EndUpdate();
+            treeViewMailFolder.EndUpdate();
         }
     }
 }

@@ -9,7 +9,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Aspose.Email;
 using Aspose.Email.Mapi;
-using Microsoft.Exchange.WebServices.Data;
+using Aspose.Email.Storage.Pst;
 using System.Linq;
 
 namespace AlsaZa
@@ -687,9 +687,7 @@ namespace AlsaZa
                                                     // targets. Messages with equal subjects share one
                                                     // path.
                                                     string tmpsubject = outlookMessage.Subject.Replace("/", "-").Replace(@"\", "-").Replace(":", "-").Replace("?", "-").Replace("*", "-").Replace("\"", "-").Replace("<", "-").Replace(">", "-").Replace("|", "-");
-                                                    // The file is given a .msg extension, but DefaultEml
-                                                    // is the save option passed.
-                                                    outlookMessage.Save(Folderpath + @"\" + tmpsubject + ".msg", Aspose.Email.SaveOptions.DefaultEml);
+                                                    outlookMessage.Save(Folderpath + @"\" + tmpsubject + ".msg", Aspose.Email.SaveOptions.CreateSaveOptions(MailMessageSaveType.OutlookMessageFormat));
    
                                                     if (treeViewMailFolder.InvokeRequired)
                                                     {
@@ -879,9 +877,7 @@ namespace AlsaZa
                                                     }
                                                 
                                                     string tmpsubject = outlookMessage.Subject.Replace("/", "-").Replace(@"\", "-").Replace(":", "-").Replace("?", "-").Replace("*", "-").Replace("\"", "-").Replace("<", "-").Replace(">", "-").Replace("|", "-");
-                                                    // The extension is ".mbox" while the save type is
-                                                    // EmlxFormat.
-                                                    outlookMessage.Save(Folderpath + @"\" + tmpsubject + ".mbox", Aspose.Email.SaveOptions.CreateSaveOptions(MailMessageSaveType.EmlxFormat));
+                                                    outlookMessage.Save(Folderpath + @"\" + tmpsubject + ".mbox", Aspose.Email.SaveOptions.CreateSaveOptions(MailMessageSaveType.MboxFormat));
  
                                                     if (treeViewMailFolder.InvokeRequired)
                                                     {
@@ -1070,11 +1066,7 @@ namespace AlsaZa
                                                      }
                                                 
                                                     string tmpsubject = outlookMessage.Subject.Replace("/", "-").Replace(@"\", "-").Replace(":", "-").Replace("?", "-").Replace("*", "-").Replace("\"", "-").Replace("<", "-").Replace(">", "-").Replace("|", "-");
-                                                    // The concatenated suffix is " .html", with a
-                                                    // leading space, so every file name ends in a space
-                                                    // before the extension. For example, a message with
-                                                    // the subject "Hi" is written as "Hi .html".
-                                                    outlookMessage.Save(Folderpath + @"\" + tmpsubject +" .html", Aspose.Email.SaveOptions.CreateSaveOptions(MailMessageSaveType.HtmlFormat));
+                                                    outlookMessage.Save(Folderpath + @"\" + tmpsubject +".html", Aspose.Email.SaveOptions.CreateSaveOptions(MailMessageSaveType.HtmlFormat));
   
                                                     if (treeViewMailFolder.InvokeRequired)
                                                     {
@@ -1181,6 +1173,160 @@ namespace AlsaZa
                 }
             }
         
+        }
+
+        string target;
+        string pstFolderName;
+        string rootFolderPath;
+        string SelectSourceType;
+        string sourceIndex;
+        string applicationPath;
+        BackgroundWorker bgWorker;
+        internal List<clsFolderList> FolderCollection = new List<clsFolderList>();
+        List<Mime> mailsg;
+        List<clsMessageHeader> Msgheader;
+        FolderInfo pstFolder;
+        Dictionary<string, PersonalStorage> splitPST = new Dictionary<string, PersonalStorage>();
+        string vkby1diY1N;
+        clsProductDetails LU1yWYbIss = new clsProductDetails();
+
+        public Form1()
+        {
+            InitializeComponent();
+            applicationPath = Application.StartupPath;
+            // DoWork writes temp\BodyEmpty.txt here after every run.
+            Directory.CreateDirectory(applicationPath + @"\temp");
+            software_activation_check();
+        }
+
+        /// <summary>
+        /// The licence check: true only when the activation key saved beside the program is the
+        /// one for this machine.
+        /// </summary>
+        bool software_activation()
+        {
+            string keyPath = applicationPath + @"\activation.key";
+            if (!File.Exists(keyPath))
+                return false;
+            try
+            {
+                string machineId = "";
+                using (var searcher = new System.Management.ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor"))
+                    foreach (System.Management.ManagementObject processor in searcher.Get())
+                        machineId += processor["ProcessorId"];
+                return machineId != "" && File.ReadAllText(keyPath).Trim() == machineId;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        void btnLoadFolder_Click(object sender, EventArgs e)
+        {
+            rootFolderPath = txtSourceFolder.Text;
+            SelectSourceType = ".eml";
+            FolderCollection = new List<clsFolderList>();
+            SourceTree_BeginUpdate();
+            try
+            {
+                treeViewMailFolder.Nodes.Clear();
+                treeViewMailFolder.Nodes.Add(AddFolderNode(rootFolderPath, rootFolderPath));
+                treeViewMailFolder.ExpandAll();
+            }
+            catch (Exception ra)
+            {
+                MessageBox.Show(ra.Message);
+            }
+            SourceTree_EndUpdate();
+        }
+
+        /// <summary>A node for the folder and, below it, one for each of its subfolders.</summary>
+        TreeNode AddFolderNode(string text, string path)
+        {
+            TreeNode node = new TreeNode(text);
+            FolderCollection.Add(new clsFolderList { TreeNode = node });
+            foreach (string subFolder in Directory.GetDirectories(path).OrderBy(d => d))
+                node.Nodes.Add(AddFolderNode(Path.GetFileName(subFolder), subFolder));
+            return node;
+        }
+
+        void btnConvert_Click(object sender, EventArgs e)
+        {
+            target = (string)cmbTarget.SelectedItem;
+            pstFolderName = txtOutputFolder.Text;
+            settrialmessage();
+            Worker_Begin();
+            backgroundWorker1.RunWorkerAsync();
+        }
+
+        void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            Worker_Complete();
+        }
+
+        /// <summary>Parses each .eml file directly in the folder; a file that does not parse is skipped.</summary>
+        void GetSelectedFolderMessageList(clsFolderList v)
+        {
+            foreach (string file in Directory.GetFiles(v.TreeNode.FullPath, "*.eml"))
+            {
+                try
+                {
+                    mailsg.Add(Mime.Parse(file));
+                    Msgheader.Add(new clsMessageHeader());
+                }
+                catch
+                {
+                }
+            }
+            v.MessageList = mailsg;
+            v.MessageHeaderList = Msgheader;
+        }
+
+        void GetMessageHeader(Mime mime, MapiMessage outlookMessage)
+        {
+            outlookMessage.Subject = mime.MainEntity.Subject;
+            outlookMessage.From = mime.MainEntity.From;
+            outlookMessage.To = mime.MainEntity.To;
+            outlookMessage.Cc = mime.MainEntity.Cc;
+            outlookMessage.Date = mime.MainEntity.Date;
+        }
+
+        string GetStrFromByteArray(byte[] bytes)
+        {
+            return Encoding.UTF8.GetString(bytes);
+        }
+
+        string getPSTPath(string folder)
+        {
+            Directory.CreateDirectory(folder);
+            return folder + @"\" + LU1yWYbIss.pd_title + ".pst";
+        }
+
+        void createSplitPST(string path, string index)
+        {
+            splitPST[index] = PersonalStorage.Create(path);
+        }
+
+        /// <summary>Makes each missing level of a path such as \Inbox\Work in the store.</summary>
+        void AddFolder(string path, string containerClass)
+        {
+            FolderInfo folder = splitPST[sourceIndex].RootFolder;
+            foreach (string name in path.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries))
+                folder = folder.GetSubFolder(name) ?? folder.AddSubFolder(name, containerClass);
+        }
+
+        void SetFolderPath(string path)
+        {
+            pstFolder = splitPST[sourceIndex].RootFolder;
+            foreach (string name in path.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries))
+                pstFolder = pstFolder.GetSubFolder(name);
+        }
+
+        void ClosePSTFile()
+        {
+            splitPST[sourceIndex].Dispose();
+            splitPST.Remove(sourceIndex);
         }
     }
 }
