@@ -92,13 +92,12 @@ namespace AlsaZa
                             // entirely: no output folder is made and no progress is reported.
                             if (v.MessageHeaderList != null)
                             {
-                                // When the header list holds exactly one entry, the parent node's
-                                // path is used instead of the node's own. A single-message folder
-                                // therefore lands in its parent's output folder.
+                                // Whatever the message count, the node's own path is used, so a
+                                // single-message folder lands in its own output folder.
                                 if (v.MessageHeaderList.Count == 1)
                                 {                                    
                                     sourcePath = rootFolderPath;
-                                    fullPath = v.TreeNode.Parent.FullPath;
+                                    fullPath = v.TreeNode.FullPath;
                                 }
                                 else
                                 {
@@ -166,9 +165,10 @@ namespace AlsaZa
                                                 if (SelectSourceType != ".pst" && counti > 30)
                                                     break;
 
-                                                // A failure on one message is swallowed so the rest
-                                                // of the folder continues. That message is then
-                                                // neither added nor reported in the progress bar.
+                                                // A failure on one message is counted so the rest
+                                                // of the folder continues. That message is not added
+                                                // nor shown in the progress bar; the count is reported
+                                                // when the run completes.
                                                 try
                                                 {
                                                     MethodInvoker methodInvoker = null;
@@ -238,12 +238,12 @@ namespace AlsaZa
                                                             else if (s1.BodyText != null)
                                                             {
                                                                 // A text body that contains an "<html" tag is stored
-                                                                // with the Rtf content type, not Html. The test is
+                                                                // with the Html content type. The test is
                                                                 // case-sensitive, so "<HTML" falls through to plain
                                                                 // text.
                                                                 if (s1.BodyText.Contains("<html"))
                                                                 {
-                                                                    outlookMessage.SetBodyContent(s1.BodyText, BodyContentType.Rtf);
+                                                                    outlookMessage.SetBodyContent(s1.BodyText, BodyContentType.Html);
                                                                 }
                                                                 else
                                                                 {
@@ -308,7 +308,7 @@ namespace AlsaZa
                                                 }
                                                 catch
                                                 {
-
+                                                    failedMessages++;
  
                                                 }
 
@@ -347,7 +347,7 @@ namespace AlsaZa
                                 if (v.MessageHeaderList.Count == 1)
                                 {                                    
                                     sourcePath = rootFolderPath;
-                                    fullPath = v.TreeNode.Parent.FullPath;
+                                    fullPath = v.TreeNode.FullPath;
                                 }
                                 else
                                 {
@@ -360,9 +360,9 @@ namespace AlsaZa
                                 // with "D:\Out" and the relative path "\Inbox", the joined
                                 // "D:\Out\\Inbox" collapses to "D:\Out\Inbox".
                                 string Folderpath = pstFolderName + @"\" + fullPath.Replace(rootFolderPath, "");
-                                // Only doubled separators are collapsed. A network path starting
-                                // with "\\" would lose its leading backslash here.
-                                Folderpath = Folderpath.Replace(@"\\", @"\");
+                                // Only doubled separators after the first character are collapsed,
+                                // so a network path keeps its leading "\\".
+                                Folderpath = Folderpath.Substring(0, 1) + Folderpath.Substring(1).Replace(@"\\", @"\");
                                 // CreateDirectory builds every missing level and does nothing if
                                 // the directory already exists. It is called before any message is
                                 // saved into it.
@@ -451,7 +451,7 @@ namespace AlsaZa
                                                             {
                                                                 if (s1.BodyText.Contains("<html"))
                                                                 {
-                                                                    outlookMessage.SetBodyContent(s1.BodyText, BodyContentType.Rtf);
+                                                                    outlookMessage.SetBodyContent(s1.BodyText, BodyContentType.Html);
                                                                 }
                                                                 else
                                                                 {
@@ -488,13 +488,12 @@ namespace AlsaZa
                                                     // Each character that Windows forbids in file names
                                                     // is replaced with "-" so the subject can be used as
                                                     // a file name. A null subject makes Replace throw,
-                                                    // and the message is then skipped by the catch.
+                                                    // and the message is then counted as failed by the catch.
                                                     string tmpsubject = outlookMessage.Subject.Replace("/", "-").Replace(@"\", "-").Replace(":", "-").Replace("?", "-").Replace("*", "-").Replace("\"", "-").Replace("<", "-").Replace(">", "-").Replace("|", "-");
-                                                    // Files are named only by subject, so two messages
-                                                    // with the same cleaned subject in one folder write
-                                                    // to the same path, and the later save lands on the
-                                                    // earlier file.
-                                                    outlookMessage.Save(Folderpath + @"\" + tmpsubject + ".eml");
+                                                    // Files are named by subject; a later message whose
+                                                    // cleaned subject this run has already written in the
+                                                    // folder gets " (2)", " (3)"... added by UniqueFilePath.
+                                                    outlookMessage.Save(UniqueFilePath(Folderpath + @"\" + tmpsubject) + ".eml");
   
                                                     if (treeViewMailFolder.InvokeRequired)
                                                     {
@@ -515,7 +514,7 @@ namespace AlsaZa
                                                 }
                                                 catch
                                                 {
-
+                                                    failedMessages++;
                                                 }
 
                                             }
@@ -551,7 +550,7 @@ namespace AlsaZa
                                 if (v.MessageHeaderList.Count == 1)
                                 {                                    
                                     sourcePath = rootFolderPath;
-                                    fullPath = v.TreeNode.Parent.FullPath;
+                                    fullPath = v.TreeNode.FullPath;
                                 }
                                 else
                                 {
@@ -560,7 +559,7 @@ namespace AlsaZa
                                 }
                            
                                 string Folderpath = pstFolderName + @"\" + fullPath.Replace(rootFolderPath, "");
-                                Folderpath = Folderpath.Replace(@"\\", @"\");
+                                Folderpath = Folderpath.Substring(0, 1) + Folderpath.Substring(1).Replace(@"\\", @"\");
                                 System.IO.Directory.CreateDirectory(Folderpath);
 
                                 try
@@ -650,7 +649,7 @@ namespace AlsaZa
                                                         {
                                                             if (s1.BodyText.Contains("<html"))
                                                             {
-                                                                outlookMessage.SetBodyContent(s1.BodyText, BodyContentType.Rtf);
+                                                                outlookMessage.SetBodyContent(s1.BodyText, BodyContentType.Html);
                                                             }
                                                             else
                                                             {
@@ -683,11 +682,10 @@ namespace AlsaZa
                                                         }
                                                     }
                         
-                                                    // Same file-name cleaning as the other per-file
-                                                    // targets. Messages with equal subjects share one
-                                                    // path.
+                                                    // Same file-name cleaning and numbering as the other
+                                                    // per-file targets.
                                                     string tmpsubject = outlookMessage.Subject.Replace("/", "-").Replace(@"\", "-").Replace(":", "-").Replace("?", "-").Replace("*", "-").Replace("\"", "-").Replace("<", "-").Replace(">", "-").Replace("|", "-");
-                                                    outlookMessage.Save(Folderpath + @"\" + tmpsubject + ".msg", Aspose.Email.SaveOptions.CreateSaveOptions(MailMessageSaveType.OutlookMessageFormat));
+                                                    outlookMessage.Save(UniqueFilePath(Folderpath + @"\" + tmpsubject) + ".msg", Aspose.Email.SaveOptions.CreateSaveOptions(MailMessageSaveType.OutlookMessageFormat));
    
                                                     if (treeViewMailFolder.InvokeRequired)
                                                     {
@@ -710,7 +708,7 @@ namespace AlsaZa
                                                 }
                                                 catch
                                                 {
-
+                                                    failedMessages++;
                                                 }
 
                                             }
@@ -746,7 +744,7 @@ namespace AlsaZa
                                 if (v.MessageHeaderList.Count == 1)
                                 {                                    
                                     sourcePath = rootFolderPath;
-                                    fullPath = v.TreeNode.Parent.FullPath;
+                                    fullPath = v.TreeNode.FullPath;
                                 }
                                 else
                                 {
@@ -755,7 +753,7 @@ namespace AlsaZa
                                 }
                            
                                 string Folderpath = pstFolderName + @"\" + fullPath.Replace(rootFolderPath, "");
-                                Folderpath = Folderpath.Replace(@"\\", @"\");
+                                Folderpath = Folderpath.Substring(0, 1) + Folderpath.Substring(1).Replace(@"\\", @"\");
                                 System.IO.Directory.CreateDirectory(Folderpath);
 
                                 try
@@ -841,7 +839,7 @@ namespace AlsaZa
                                                                 if (s1.BodyText.Contains("<html"))
                                                                 {
                              
-                                                                    outlookMessage.SetBodyContent(s1.BodyText, BodyContentType.Rtf);
+                                                                    outlookMessage.SetBodyContent(s1.BodyText, BodyContentType.Html);
                                                                 }
                                                                 else
                                                                 {
@@ -877,7 +875,7 @@ namespace AlsaZa
                                                     }
                                                 
                                                     string tmpsubject = outlookMessage.Subject.Replace("/", "-").Replace(@"\", "-").Replace(":", "-").Replace("?", "-").Replace("*", "-").Replace("\"", "-").Replace("<", "-").Replace(">", "-").Replace("|", "-");
-                                                    outlookMessage.Save(Folderpath + @"\" + tmpsubject + ".mbox", Aspose.Email.SaveOptions.CreateSaveOptions(MailMessageSaveType.MboxFormat));
+                                                    outlookMessage.Save(UniqueFilePath(Folderpath + @"\" + tmpsubject) + ".mbox", Aspose.Email.SaveOptions.CreateSaveOptions(MailMessageSaveType.MboxFormat));
  
                                                     if (treeViewMailFolder.InvokeRequired)
                                                     {
@@ -900,7 +898,7 @@ namespace AlsaZa
                                                 }
                                                 catch
                                                 {
-
+                                                    failedMessages++;
                                                 }
 
                                             }
@@ -937,7 +935,7 @@ namespace AlsaZa
                                 if (v.MessageHeaderList.Count == 1)
                                 {                                    
                                     sourcePath = rootFolderPath;
-                                    fullPath = v.TreeNode.Parent.FullPath;
+                                    fullPath = v.TreeNode.FullPath;
                                 }
                                 else
                                 {
@@ -946,7 +944,7 @@ namespace AlsaZa
                                 }
                            
                                 string Folderpath = pstFolderName + @"\" + fullPath.Replace(rootFolderPath, "");
-                                Folderpath = Folderpath.Replace(@"\\", @"\");
+                                Folderpath = Folderpath.Substring(0, 1) + Folderpath.Substring(1).Replace(@"\\", @"\");
                                 System.IO.Directory.CreateDirectory(Folderpath);
 
                                 try
@@ -1031,7 +1029,7 @@ namespace AlsaZa
                                             {
                                                 if (s1.BodyText.Contains("<html"))
                                                 {
-                                                    outlookMessage.SetBodyContent(s1.BodyText, BodyContentType.Rtf);
+                                                    outlookMessage.SetBodyContent(s1.BodyText, BodyContentType.Html);
                                                 }
                                                 else
                                                 {
@@ -1066,7 +1064,7 @@ namespace AlsaZa
                                                      }
                                                 
                                                     string tmpsubject = outlookMessage.Subject.Replace("/", "-").Replace(@"\", "-").Replace(":", "-").Replace("?", "-").Replace("*", "-").Replace("\"", "-").Replace("<", "-").Replace(">", "-").Replace("|", "-");
-                                                    outlookMessage.Save(Folderpath + @"\" + tmpsubject +".html", Aspose.Email.SaveOptions.CreateSaveOptions(MailMessageSaveType.HtmlFormat));
+                                                    outlookMessage.Save(UniqueFilePath(Folderpath + @"\" + tmpsubject) +".html", Aspose.Email.SaveOptions.CreateSaveOptions(MailMessageSaveType.HtmlFormat));
   
                                                     if (treeViewMailFolder.InvokeRequired)
                                                     {
@@ -1087,7 +1085,7 @@ namespace AlsaZa
                                                 }
                                                 catch
                                                 {
-
+                                                    failedMessages++;
                                                 }
 
                                             }
@@ -1109,8 +1107,8 @@ namespace AlsaZa
 
                 }
 
-                // The PST is closed only after every folder has been written. If an exception
-                // escapes to the outer catch, this line is skipped and the store is not closed.
+                // The PST is closed after every folder has been written. If an exception
+                // escapes to the outer catch, that catch closes it.
                 if (target == ".pst")
                 {
                     ClosePSTFile();
@@ -1119,6 +1117,10 @@ namespace AlsaZa
             
             catch (Exception ra)
             {
+                if (target == ".pst")
+                {
+                    ClosePSTFile();
+                }
                 MessageBox.Show(ra.Message);
             }
 
@@ -1188,6 +1190,8 @@ namespace AlsaZa
         FolderInfo pstFolder;
         Dictionary<string, PersonalStorage> splitPST = new Dictionary<string, PersonalStorage>();
         string vkby1diY1N;
+        int failedMessages;
+        HashSet<string> savedFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         clsProductDetails LU1yWYbIss = new clsProductDetails();
 
         public Form1()
@@ -1255,6 +1259,8 @@ namespace AlsaZa
         {
             target = (string)cmbTarget.SelectedItem;
             pstFolderName = txtOutputFolder.Text;
+            failedMessages = 0;
+            savedFiles.Clear();
             settrialmessage();
             Worker_Begin();
             backgroundWorker1.RunWorkerAsync();
@@ -1263,6 +1269,8 @@ namespace AlsaZa
         void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Worker_Complete();
+            if (failedMessages > 0)
+                MessageBox.Show(failedMessages + " message(s) could not be converted.");
         }
 
         /// <summary>Parses each .eml file directly in the folder; a file that does not parse is skipped.</summary>
@@ -1323,10 +1331,24 @@ namespace AlsaZa
                 pstFolder = pstFolder.GetSubFolder(name);
         }
 
+        /// <summary>Closes the open store, if any; it is taken out first, so a close that throws is not repeated.</summary>
         void ClosePSTFile()
         {
-            splitPST[sourceIndex].Dispose();
-            splitPST.Remove(sourceIndex);
+            PersonalStorage store;
+            if (splitPST.TryGetValue(sourceIndex, out store))
+            {
+                splitPST.Remove(sourceIndex);
+                store.Dispose();
+            }
+        }
+
+        /// <summary>The path, or the path with " (2)", " (3)"... added when this run has already written it.</summary>
+        string UniqueFilePath(string path)
+        {
+            string unique = path;
+            for (int n = 2; !savedFiles.Add(unique); n++)
+                unique = path + " (" + n + ")";
+            return unique;
         }
     }
 }

@@ -50,20 +50,24 @@ namespace AlsaZa.Tests
         public void Eml_mirrors_the_ticked_folders_only()
         {
             var root = FormRun.NewFolder("Inbox", Path.Combine("Inbox", "Work"), "Sent");
-            foreach (var folder in new[] { "Inbox", Path.Combine("Inbox", "Work"), "Sent" })
-                for (int i = 1; i <= 2; i++)
-                    FormRun.WriteEml(Path.Combine(root, folder), folder.Replace(Path.DirectorySeparatorChar, ' ') + " " + i);
+            FormRun.WriteEml(root, "Root");
+            FormRun.WriteEml(Path.Combine(root, "Inbox", "Work"), "Work");
+            foreach (var folder in new[] { "Inbox", "Inbox", "Sent" })
+                FormRun.WriteEml(Path.Combine(root, folder), folder + " 1");
             var output = FormRun.NewFolder();
 
             FormRun.With(form =>
             {
-                FormRun.Load(form, root, @"\Inbox", @"\Inbox\Work");
+                FormRun.Load(form, root, "", @"\Inbox", @"\Inbox\Work");
                 FormRun.Convert(form, ".eml", output);
             });
 
-            Assert.Equal(new[] { "Inbox 1.eml", "Inbox 2.eml" }, Directory.GetFiles(Path.Combine(output, "Inbox")).Select(Path.GetFileName).OrderBy(n => n));
-            Assert.Equal(2, Directory.GetFiles(Path.Combine(output, "Inbox", "Work")).Length);
+            // A folder of one message, the root too, lands in its own folder; a repeated subject is numbered.
+            Assert.Equal(new[] { "Root.eml" }, Directory.GetFiles(output).Select(Path.GetFileName));
+            Assert.Equal(new[] { "Inbox 1 (2).eml", "Inbox 1.eml" }, Directory.GetFiles(Path.Combine(output, "Inbox")).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "Work.eml" }, Directory.GetFiles(Path.Combine(output, "Inbox", "Work")).Select(Path.GetFileName));
             Assert.False(Directory.Exists(Path.Combine(output, "Sent")));
+            Assert.Empty(FormRun.MessageBoxes);
             var message = MimeMessage.Load(Path.Combine(output, "Inbox", "Inbox 1.eml"));
             Assert.Equal("Inbox 1", message.Subject);
             Assert.Equal("alice@example.com", message.From.Mailboxes.Single().Address);
@@ -152,6 +156,7 @@ namespace AlsaZa.Tests
                 + "--m\r\nContent-Type: image/png\r\nContent-Disposition: inline\r\n\r\nPNG\r\n"
                 + "--m\r\nContent-Type: text/plain\r\nContent-Disposition: attachment; filename=\"kept.txt\"\r\n\r\nkept\r\n--m--\r\n");
             FormRun.WriteEml(root, "Text only", "Content-Type: text/plain\r\n\r\nonly text\r\n");
+            File.WriteAllText(Path.Combine(root, "no-subject.eml"), "From: a@example.com\r\n\r\nno subject\r\n");
             var output = FormRun.NewFolder();
 
             FormRun.With(form =>
@@ -159,6 +164,10 @@ namespace AlsaZa.Tests
                 FormRun.Load(form, root, "");
                 FormRun.Convert(form, ".eml", output);
             });
+
+            // The message without a subject is not written, and the run says so.
+            Assert.Equal(2, Directory.GetFiles(output).Length);
+            Assert.Equal(new[] { "1 message(s) could not be converted." }, FormRun.MessageBoxes);
 
             var message = MimeMessage.Load(Path.Combine(output, "a-b-c-d-e-f-g-h-i-j.eml"));
             Assert.Equal("<p>rich</p>", message.HtmlBody.Trim());
@@ -177,12 +186,20 @@ namespace AlsaZa.Tests
                 for (int i = 1; i <= 2; i++)
                     FormRun.WriteEml(Path.Combine(root, folder), Path.GetFileName(folder) + " " + i);
             var output = FormRun.NewFolder();
+            var afterError = FormRun.NewFolder();
 
             FormRun.With(form =>
             {
                 FormRun.Load(form, root, "", @"\Inbox", @"\Inbox\Work");
                 FormRun.Convert(form, ".pst", output);
+                // A ticked folder gone before the next run stops it with an error, and the store
+                // still holds what was converted before.
+                Directory.Delete(Path.Combine(root, "Inbox", "Work"), true);
+                FormRun.Convert(form, ".pst", afterError);
             });
+
+            Assert.Single(FormRun.MessageBoxes);
+            Assert.Equal(2, File.ReadLines(Path.Combine(afterError, "AlsaZa.pst")).Count(l => l.StartsWith("X-Folder: \\Inbox")));
 
             var store = Path.Combine(output, "AlsaZa.pst");
             Assert.Equal(new[] { @"Folder: \Inbox (Container)", @"Folder: \Inbox\Work (Container)", "" }, File.ReadLines(store).Take(3));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
@@ -75,10 +76,32 @@ namespace AlsaZa.Tests
             form.backgroundWorker1.RunWorkerCompleted += (s, e) => done = true;
             form.cmbTarget.SelectedItem = target;
             form.txtOutputFolder.Text = output;
-            form.btnConvert.PerformClick();
-            for (var until = DateTime.Now.AddSeconds(15); !done && DateTime.Now < until; Thread.Sleep(10))
-                Application.DoEvents();
+            MessageBoxes.Clear();
+            using (var closer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                closer.Tick += (s, e) => CloseMessageBoxes();
+                closer.Start();
+                form.btnConvert.PerformClick();
+                for (var until = DateTime.Now.AddSeconds(15); !done && DateTime.Now < until; Thread.Sleep(10))
+                    Application.DoEvents();
+            }
             Assert.True(done, "the run did not complete");
+        }
+
+        /// <summary>The texts of the message boxes that the last Convert showed; each is closed as
+        /// a user presses OK.</summary>
+        public static readonly List<string> MessageBoxes = new List<string>();
+        static readonly HashSet<Form> closedBoxes = new HashSet<Form>();
+
+        static void CloseMessageBoxes()
+        {
+            foreach (var box in Application.OpenForms.Cast<Form>().Where(f => !(f is Form1) && closedBoxes.Add(f)).ToArray())
+            {
+                // Mono's message box keeps its text in this field; its Text is the caption.
+                var text = box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                MessageBoxes.Add((string)text?.GetValue(box) ?? box.Text);
+                box.BeginInvoke(new Action(box.Close));
+            }
         }
 
         public static string NewFolder(params string[] subFolders)
