@@ -16,6 +16,8 @@ namespace AlsaZa
         {
             this.message = message;
             MainEntity = new MimeEntity(message.Body, message.Headers);
+            MimeEntities = message.BodyParts.Select(p => new MimeEntity(p, p.Headers)).ToArray();
+            Attachments = message.BodyParts.Where(p => p.ContentDisposition != null).Select(p => new MimeEntity(p, p.Headers)).ToArray();
         }
 
         public static Mime Parse(string fileName)
@@ -27,10 +29,10 @@ namespace AlsaZa
         public MimeEntity MainEntity { get; }
 
         /// <summary>Every part of the body.</summary>
-        public MimeEntity[] MimeEntities => message.BodyParts.Select(p => new MimeEntity(p, p.Headers)).ToArray();
+        public MimeEntity[] MimeEntities { get; }
 
         /// <summary>The parts that carry a Content-Disposition, attachment or inline.</summary>
-        public MimeEntity[] Attachments => message.BodyParts.Where(p => p.ContentDisposition != null).Select(p => new MimeEntity(p, p.Headers)).ToArray();
+        public MimeEntity[] Attachments { get; }
 
         public string BodyText => message.TextBody;
 
