@@ -1,10 +1,4 @@
-using System;
-using System.Management;
 using System.Windows.Forms;
-using Aspose.Email;
-using Aspose.Email.Storage.Pst;
-using System.IO.Compression;
-using System.Security.Principal;
 
 namespace AlsaZa
 {

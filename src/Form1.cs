@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using System.Resources;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
