@@ -22,12 +22,12 @@ namespace AlsaZa
         /// because Windows Forms controls may only be changed on the thread that created them.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void backgroundWorker1_DoWork(object o, DoWorkEventArgs @as)
+        void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
             MethodInvoker callin = null;
             // The sender is kept in a field so other members can reach this worker. If the handler
             // is wired to a non-BackgroundWorker sender, the as-cast leaves bgWorker null.
-            bgWorker = (o as BackgroundWorker);
+            bgWorker = sender as BackgroundWorker;
             // Every split PST created for this run is keyed by this fixed index and passed to
             // createSplitPST.
             sourceIndex = "DEFAULT_PST";
@@ -171,14 +171,13 @@ namespace AlsaZa
                                                 try
                                                 {
                                                     MethodInvoker methodInvoker = null;
-                                                    MimeEntity[] MimeEntity = s1.MimeEntities;
                                                     MapiMessage outlookMessage = new MapiMessage();
                                                     string subject = "";
 
                                                     // When MimeEntities is null the message is still
                                                     // added, but with no headers, attachments or body:
                                                     // just an empty MapiMessage.
-                                                    if (MimeEntity != null)
+                                                    if (s1.MimeEntities != null)
                                                     {
                                                         // Header copying, subject capture and the read flag
                                                         // share one try. If GetMessageHeader throws, the
@@ -265,9 +264,7 @@ namespace AlsaZa
 
                                                                         if (me.Data != null)
                                                                         {
-                                                                            byte[] val1 = me.Data;
-
-                                                                            outlookMessage.SetBodyContent(GetStrFromByteArray(val1), BodyContentType.Rtf);
+                                                                            outlookMessage.SetBodyContent(GetStrFromByteArray(me.Data), BodyContentType.Rtf);
                                                                         }
                                                                     }
                                                                 }
@@ -400,11 +397,10 @@ namespace AlsaZa
                                                 try
                                                 {
                                                     MethodInvoker methodInvoker = null;
-                                                    MimeEntity[] MimeEntity = s1.MimeEntities;
                                                     MapiMessage outlookMessage = new MapiMessage();
                                                     string subject = "";
 
-                                                    if (MimeEntity != null)
+                                                    if (s1.MimeEntities != null)
                                                     {
                                                         try
                                                         {
@@ -470,9 +466,7 @@ namespace AlsaZa
 
                                                                         if (me.Data != null)
                                                                         {
-                                                                            byte[] val1 = me.Data;
-
-                                                                            outlookMessage.SetBodyContent(GetStrFromByteArray(val1), BodyContentType.Rtf);
+                                                                            outlookMessage.SetBodyContent(GetStrFromByteArray(me.Data), BodyContentType.Rtf);
                                                                         }
                                                                     }
                                                                 }
@@ -594,11 +588,10 @@ namespace AlsaZa
                                                 try
                                                 {
                                                     MethodInvoker methodInvoker = null;
-                                                    MimeEntity[] MimeEntity = s1.MimeEntities;
                                                     MapiMessage outlookMessage = new MapiMessage();
                                                     string subject = "";
 
-                                                    if (MimeEntity != null)
+                                                    if (s1.MimeEntities != null)
                                                     {
                                                         try
                                                         {
@@ -667,8 +660,7 @@ namespace AlsaZa
 
                                                                     if (me.Data != null)
                                                                     {
-                                                                        byte[] val1 = me.Data;
-                                                                        outlookMessage.SetBodyContent(GetStrFromByteArray(val1), BodyContentType.Rtf);
+                                                                        outlookMessage.SetBodyContent(GetStrFromByteArray(me.Data), BodyContentType.Rtf);
                                                                     }
                                                                 }
                                                             }
@@ -788,11 +780,10 @@ namespace AlsaZa
                                                 try
                                                 {
                                                     MethodInvoker methodInvoker = null;
-                                                    MimeEntity[] MimeEntity = s1.MimeEntities;
                                                     MapiMessage outlookMessage = new MapiMessage();
                                                     string subject = "";
 
-                                                    if (MimeEntity != null)
+                                                    if (s1.MimeEntities != null)
                                                     {
                                                         try
                                                         {
@@ -858,9 +849,7 @@ namespace AlsaZa
 
                                                                         if (me.Data != null)
                                                                         {
-                                                                            byte[] val1 = me.Data;
-
-                                                                            outlookMessage.SetBodyContent(GetStrFromByteArray(val1), BodyContentType.Rtf);
+                                                                            outlookMessage.SetBodyContent(GetStrFromByteArray(me.Data), BodyContentType.Rtf);
                                                                         }
                                                                     }
                                                                 }
@@ -979,11 +968,10 @@ namespace AlsaZa
                                                 try
                                                 {
                                                     MethodInvoker methodInvoker = null;
-                                                    MimeEntity[] MimeEntity = s1.MimeEntities;
                                                     MapiMessage outlookMessage = new MapiMessage();
                                                     string subject = "";
 
-                                                    if (MimeEntity != null)
+                                                    if (s1.MimeEntities != null)
                                                     {
                                                         try
                                                         {
@@ -1047,9 +1035,7 @@ namespace AlsaZa
 
                                                         if (me.Data != null)
                                                         {
-                                                            byte[] val1 = me.Data;
-
-                                                            outlookMessage.SetBodyContent(GetStrFromByteArray(val1), BodyContentType.Rtf);
+                                                            outlookMessage.SetBodyContent(GetStrFromByteArray(me.Data), BodyContentType.Rtf);
                                                         }
                                                     }
                                                 }
@@ -1114,13 +1100,13 @@ namespace AlsaZa
                 }
             }
             
-            catch (Exception ra)
+            catch (Exception ex)
             {
                 if (target == ".pst")
                 {
                     ClosePSTFile();
                 }
-                MessageBox.Show(ra.Message);
+                MessageBox.Show(ex.Message);
             }
 
             // Rewrites a fixed placeholder page under the application's temp folder on every run,
@@ -1237,9 +1223,9 @@ namespace AlsaZa
                 treeViewMailFolder.Nodes.Add(AddFolderNode(rootFolderPath, rootFolderPath));
                 treeViewMailFolder.ExpandAll();
             }
-            catch (Exception ra)
+            catch (Exception ex)
             {
-                MessageBox.Show(ra.Message);
+                MessageBox.Show(ex.Message);
             }
             SourceTree_EndUpdate();
         }
