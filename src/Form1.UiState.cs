@@ -4,7 +4,7 @@ namespace AlsaZa
 {
     public partial class Form1 : Form
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Worker_Cancel()
+        void Worker_Cancel()
         {
             Alert.ProgressStyle = ProgressBarStyle.Blocks;
             // The tree's enabled state is left as it was, so it stays disabled if Worker_Begin ran
@@ -12,7 +12,7 @@ namespace AlsaZa
             treeViewMailFolder.ExpandAll();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Worker_Begin()
+        void Worker_Begin()
         {
             // The cursor and the tree's disabled state set here are undone only in
             // Worker_Complete.
@@ -21,7 +21,7 @@ namespace AlsaZa
             treeViewMailFolder.Enabled = false;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Worker_Complete()
+        void Worker_Complete()
         {
             treeViewMailFolder.Enabled = true;
             this.Cursor = Cursors.Default;
@@ -29,7 +29,7 @@ namespace AlsaZa
             Alert.ProgressStyle = ProgressBarStyle.Marquee;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Progress_Canceled()
+        void Progress_Canceled()
         {
             Alert.ProgressStyle = ProgressBarStyle.Marquee;
         }
@@ -78,35 +78,35 @@ namespace AlsaZa
             treeViewMailFolder.Enabled = false;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] static void Frm_FormClosed(object sender, FormClosedEventArgs arg) {}
+        static void Frm_FormClosed(object sender, FormClosedEventArgs arg) {}
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] static void Convert_FormClosed(object sender, FormClosedEventArgs arg) {}
+        static void Convert_FormClosed(object sender, FormClosedEventArgs arg) {}
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Progress_Reset()
+        void Progress_Reset()
         {
             Alert.ProgressStyle = ProgressBarStyle.Marquee;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Tree_BeginUpdate()
+        void Tree_BeginUpdate()
         {
             // Each call needs a matching Tree_EndUpdate or SourceTree_EndUpdate, or redrawing
             // stays suspended.
             treeViewMailFolder.BeginUpdate();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Tree_EndUpdate()
+        void Tree_EndUpdate()
         {
             treeViewMailFolder.EndUpdate();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void SourceTree_BeginUpdate()
+        void SourceTree_BeginUpdate()
         {
             // This acts on the same tree as Tree_BeginUpdate, so the two pairs can close each
             // other's calls.
             treeViewMailFolder.BeginUpdate();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void SourceTree_EndUpdate()
+        void SourceTree_EndUpdate()
         {
             treeViewMailFolder.EndUpdate();
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -21,7 +20,6 @@ namespace AlsaZa
         /// touch of a control goes through treeViewMailFolder.Invoke when InvokeRequired is true,
         /// because Windows Forms controls may only be changed on the thread that created them.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
             MethodInvoker callin = null;
